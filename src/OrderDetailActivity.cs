@@ -9,8 +9,6 @@ using SQLite;
 using System.Xml;
 using Android.Content.PM;
 using System.IO;
-using Android.Database;
-using Android.Support.V7.App;
 using Android.Graphics;
 using Android.Locations;
 
