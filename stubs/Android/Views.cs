@@ -75,7 +75,7 @@ namespace Android.Widget
 
     public class Button : TextView { }
 
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Long = 1 }
 
     /// <summary>A shown toast is recorded for the host to print.</summary>
     public class Toast
