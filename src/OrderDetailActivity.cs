@@ -11,6 +11,7 @@ using Android.Content.PM;
 using System.IO;
 using Android.Graphics;
 using Android.Locations;
+using System.Security;
 
 namespace RaldeTra
 {
@@ -304,7 +305,7 @@ namespace RaldeTra
             {
                 xml += "<gps></gps>";
             }
-            xml += "<senha>" + pub.senha.Trim() + "</senha>";
+            xml += "<senha>" + SecurityElement.Escape(pub.senha.Trim()) + "</senha>";
             xml += "</request>";
             // The local database is updated only after the service answers without an "erro"
             // element. An empty, invalid or error reply leaves the order unchanged on the device.
@@ -356,7 +357,7 @@ namespace RaldeTra
             {
                 xml += "<gps></gps>";
             }
-            xml += "<descricao>" + pub.msg.Trim() + "</descricao>";
+            xml += "<descricao>" + SecurityElement.Escape(pub.msg.Trim()) + "</descricao>";
             xml += "</request>";
             xml = pub.AcessarServico("A", xml, this);
             if (xml.Trim() == "") return;
@@ -407,7 +408,7 @@ namespace RaldeTra
             {
                 xml += "<gps></gps>";
             }
-            xml += "<mat>" + los.materiais.Trim() + "</mat>";
+            xml += "<mat>" + SecurityElement.Escape(los.materiais.Trim()) + "</mat>";
             xml += "</request>";
             xml = pub.AcessarServico("F", xml, this);
             if (xml.Trim() == "") return;

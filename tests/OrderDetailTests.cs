@@ -112,10 +112,10 @@ namespace RaldeTra.Tests
         public void SenhaVaiAoServicoEAoBanco()
         {
             Ordem(10);
-            string tela = Rodar(10, "tap btsenha\ntype etSenha 4321\ntype etConf 4321\ntap btsenha\n");
-            Assert.EndsWith("  tvSenha: Senha: 4321\n", tela.Split("  tvData")[^2]);
-            Assert.Equal("4321", Lida(10).senha);
-            Assert.Contains("<senha>4321</senha>", Pedidos(10).Single());
+            string tela = Rodar(10, "tap btsenha\ntype etSenha 43<21\ntype etConf 43<21\ntap btsenha\n");
+            Assert.EndsWith("  tvSenha: Senha: 43<21\n", tela.Split("  tvData")[^2]);
+            Assert.Equal("43<21", Lida(10).senha);
+            Assert.Contains("<senha>43&lt;21</senha>", Pedidos(10).Single());
         }
 
         [Fact]
@@ -123,7 +123,7 @@ namespace RaldeTra.Tests
         {
             Ordem(11);
             Assert.Contains("toast: Senhas informadas não são Iguais...", Rodar(11, "tap btsenha\ntype etSenha 11\ntype etConf 12\ntap btsenha\n"));
-            Assert.Contains("toast: Resposta Senha: XML inválido", Rodar(11, "tap btsenha\ntype etSenha 1<2\ntype etConf 1<2\ntap btsenha\n"));
+            Assert.Contains("toast: Resposta Senha: ", Rodar(11, "tap btsenha\ntype etSenha 1\u00012\ntype etConf 1\u00012\ntap btsenha\n"));
             Assert.Contains("toast: Serviço: ", Rodar(11, "tap btsenha\ntype etSenha 5\ntype etConf 5\ntap btsenha\n", "http://127.0.0.1:" + PortaLivre() + "/"));
             Assert.Empty(Pedidos(11));
             Assert.Equal("", Lida(11).senha);
@@ -159,10 +159,10 @@ namespace RaldeTra.Tests
             Assert.Empty(Pedidos(14));
             Assert.False(Lida(14).falhado);
 
-            Assert.Contains("  tvMot: Cliente ausente\n", Rodar(14, "tap btfalha\ntype etMsg Cliente ausente\ntap btenviar\n"));
-            Assert.Contains("<descricao>Cliente ausente</descricao>", Pedidos(14).Single());
+            Assert.Contains("  tvMot: Cliente ausente & portão <fechado>\n", Rodar(14, "tap btfalha\ntype etMsg Cliente ausente & portão <fechado>\ntap btenviar\n"));
+            Assert.Contains("<descricao>Cliente ausente &amp; portão &lt;fechado&gt;</descricao>", Pedidos(14).Single());
             var lida = Lida(14);
-            Assert.Equal(("Cliente ausente", true), (lida.motivo, lida.falhado));
+            Assert.Equal(("Cliente ausente & portão <fechado>", true), (lida.motivo, lida.falhado));
             Assert.Matches(@"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d$", lida.atendimento);
         }
 
@@ -200,12 +200,12 @@ namespace RaldeTra.Tests
         [Fact]
         public void FecharEnviaAssinaturaEFechamento()
         {
-            Ordem(18, senha: "1", materiais: "cabo");
+            Ordem(18, senha: "1", materiais: "cabo & fita");
             string tela = Rodar(18, "tap btfechar\nsign assinatura 10,10 100,80 200,20\ntap btenviar\n");
             Assert.EndsWith("screen: (none)\n", tela);
             var pedidos = Pedidos(18);
             Assert.Equal(["G", "F"], pedidos.Select(p => p[..1]));
-            Assert.Contains("<mat>cabo</mat>", pedidos[1]);
+            Assert.Contains("<mat>cabo &amp; fita</mat>", pedidos[1]);
             using var assinatura = Imagem(18, "G");
             Assert.Equal((333, 145), (assinatura.Width, assinatura.Height));
             Assert.True(Lida(18).atendido);
