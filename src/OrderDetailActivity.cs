@@ -138,6 +138,9 @@ namespace RaldeTra
             }
             if (requestCode == 4)
             {
+                // The signature screen clears pub.assinado when it opens, so null here means it
+                // was closed without signing, and the order is not closed.
+                if (pub.assinado == null) return;
                 TratarAssinatura();
             }
             if (requestCode == 5)
@@ -522,6 +525,7 @@ namespace RaldeTra
             {
                 Toast.MakeText(this, "Tratar Ass.: " + ex.Message, ToastLength.Long).Show();
                 Toast.MakeText(this, "Tratar Ass.: " + ex.Message, ToastLength.Long).Show();
+                return;
             }
             EnviarFechamento();
         }

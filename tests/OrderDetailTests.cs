@@ -201,6 +201,9 @@ namespace RaldeTra.Tests
         public void FecharEnviaAssinaturaEFechamento()
         {
             Ordem(18, senha: "1", materiais: "cabo & fita");
+            Rodar(18, "tap btfechar\nback\n");
+            Assert.Empty(Pedidos(18));
+            Assert.False(Lida(18).atendido);
             string tela = Rodar(18, "tap btfechar\nsign assinatura 10,10 100,80 200,20\ntap btenviar\n");
             Assert.EndsWith("screen: (none)\n", tela);
             var pedidos = Pedidos(18);
