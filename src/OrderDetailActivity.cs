@@ -115,10 +115,11 @@ namespace RaldeTra
         /// <summary>
         /// Request codes: 1 confirmation code, 2 failed-visit reason, 3 materials, 4 signature, 5
         /// photo. Codes 1 to 4 read their result from pub fields, not from the Intent, so
-        /// resultCode is never checked.
+        /// resultCode is never checked. Without an order there is nothing to send.
         /// </summary>
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
+            if (los == null) return;
             if (requestCode == 1)
             {
                 // The code screen clears pub.senha when it opens, so an empty value here means it
@@ -262,6 +263,7 @@ namespace RaldeTra
         //TESTA SE PODE FECHAR A O.S.
         void PedirFechamento(object sender, EventArgs e)
         {
+            if (los == null) return;
             // The check uses the code stored on the order, so a code must have been sent and saved
             // successfully before the order can be closed.
             if (los.senha.Trim() == "")
