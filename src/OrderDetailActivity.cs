@@ -178,7 +178,6 @@ namespace RaldeTra
         void ProcessarFoto()
         {
             String img = "";
-            int x = 0;
 
             try
             {
@@ -191,7 +190,6 @@ namespace RaldeTra
                     byte[] fim = stream.ToArray();
                     stream.Dispose();
                     img = Convert.ToBase64String(fim);
-                    x = img.Length;
                     String xml = "<request>";
                     xml += "<os>" + los.nroos.ToString().Trim() + "</os>";
                     xml += "<hora>" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + "</hora>";
@@ -475,7 +473,6 @@ namespace RaldeTra
         void TratarAssinatura()
         {
             String img = "";
-            int x = 0;
             Bitmap newassinado;
 
             try
@@ -490,7 +487,6 @@ namespace RaldeTra
                     byte[] fim = stream.ToArray();
                     stream.Dispose();
                     img = Convert.ToBase64String(fim);
-                    x = img.Length;
                     String xml = "<request>";
                     xml += "<os>" + los.nroos.ToString().Trim() + "</os>";
                     xml += "<hora>" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + "</hora>";
