@@ -538,14 +538,14 @@ namespace RaldeTra
             int i = 0;
             Android.Locations.LocationManager localicao = (Android.Locations.LocationManager)this.GetSystemService(Context.LocationService);
             IList<string> providers = localicao.AllProviders;
-            Android.Locations.Location bestLocation = null;
+            Android.Locations.Location firstLocation = null;
             for (i = 0; i < providers.Count; i++) {
                 var l = localicao.GetLastKnownLocation(providers[i]);
-                if (l != null && bestLocation == null) {
-                    bestLocation = l;
+                if (l != null && firstLocation == null) {
+                    firstLocation = l;
                 }
             }
-            return bestLocation;
+            return firstLocation;
         }
     }
 }
