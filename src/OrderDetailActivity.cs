@@ -139,9 +139,6 @@ namespace RaldeTra
             }
             if (requestCode == 4)
             {
-                // The signature screen clears pub.assinado when it opens, so null here means it
-                // was closed without signing, and the order is not closed.
-                if (pub.assinado == null) return;
                 TratarAssinatura();
             }
             if (requestCode == 5)
@@ -517,6 +514,12 @@ namespace RaldeTra
                         Toast.MakeText(this, "Assinatura: " + ex.Message, ToastLength.Long).Show();
                         return;
                     }
+                }
+                else
+                {
+                    // The signature screen clears pub.assinado when it opens, so null here means
+                    // it was closed without signing, and the order is not closed.
+                    return;
                 }
             }
             catch (Exception ex)
